@@ -247,9 +247,7 @@ namespace Talbenor.Drawing
 				case GeognoSISBrush.GeognoSISHatchStyleEnum.Vertical:
 				case GeognoSISBrush.GeognoSISHatchStyleEnum.Cross:
 				case GeognoSISBrush.GeognoSISHatchStyleEnum.DiagonalCross:
-					// The pattern is written as the enum name, for example "Cross". HydrateJSON
-					// reads back only the first character, 'C', which is not one of the hatch
-					// codes.
+					// The pattern is written as the enum name, for example "Cross".
 					builder.AppendFormat("\"Style\":\"Hatched\",\"Pattern\":\"{0}\",",Enum.GetName(m_Hatch.GetType(),m_Hatch));
 					break;
 			}
@@ -265,7 +263,7 @@ namespace Talbenor.Drawing
 			// Add extended properties
 			if (HasExtendedProperties)
 			{
-				builder.AppendFormat(",\"GapX\":{0},\"GapY\":{1},\"Angle\":{2},\"HatchX\":{3},\"HatchY\":{4},\"RotateSymbol\":{5},\"Pen\":\"{6}\",\"Symbol\":\"{7}\",\"Bitmap\":{8}",
+				builder.AppendFormat(",\"GapX\":{0},\"GapY\":{1},\"Angle\":{2},\"HatchX\":{3},\"HatchY\":{4},\"RotateSymbol\":{5},\"Pen\":\"{6}\",\"Symbol\":\"{7}\",\"Bitmap\":\"{8}\"",
 					m_GapX,m_GapY,m_Angle,m_HatchX.ToString().ToLower(),m_HatchY.ToString().ToLower(),m_RotateShape.ToString().ToLower(),m_Pen,m_Shape,m_Bitmap);
 			}
 
@@ -333,9 +331,12 @@ namespace Talbenor.Drawing
                     if (brush.ContainsKey("Pattern"))
                     {
                         JsonString pattern = (JsonString)brush["Pattern"];
-                        // Only the first character of the pattern is used and cast to the hatch
-                        // enum.
-                        SetHatchStyle(pattern.Value[0]);
+                        // A one-character pattern is the V6 hatch code; a longer one is the enum
+                        // name that GetJSON writes.
+                        if (pattern.Value.Length == 1)
+                            SetHatchStyle(pattern.Value[0]);
+                        else
+                            m_Hatch = (GeognoSISHatchStyleEnum)Enum.Parse(typeof(GeognoSISHatchStyleEnum), pattern.Value);
                     }
                 }
             }

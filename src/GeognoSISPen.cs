@@ -168,9 +168,16 @@ namespace Talbenor.Drawing
 
             if (PenPropArray.Length > 4)
             {
+                // The v6-16 form ends the offset with the symbols, as in "10{ARROW,DOT,0,0}".
+                string[] OffsetAndSymbols = PenPropArray[4].Split('{', ',');
+                if (OffsetAndSymbols.Length > 2)
+                {
+                    m_StartShape = OffsetAndSymbols[1];
+                    m_EndShape = OffsetAndSymbols[2];
+                }
                 try
                 {
-                    m_Offset = int.Parse(PenPropArray[4]);
+                    m_Offset = int.Parse(OffsetAndSymbols[0]);
                 }
                 catch (Exception ex)
                 {

@@ -264,7 +264,7 @@ namespace Talbenor.Drawing
 			if (HasExtendedProperties)
 			{
 				builder.AppendFormat(",\"GapX\":{0},\"GapY\":{1},\"Angle\":{2},\"HatchX\":{3},\"HatchY\":{4},\"RotateSymbol\":{5},\"Pen\":\"{6}\",\"Symbol\":\"{7}\",\"Bitmap\":\"{8}\"",
-					m_GapX,m_GapY,m_Angle,m_HatchX.ToString().ToLower(),m_HatchY.ToString().ToLower(),m_RotateShape.ToString().ToLower(),m_Pen,m_Shape,m_Bitmap);
+					m_GapX,m_GapY,m_Angle,m_HatchX.ToString().ToLower(),m_HatchY.ToString().ToLower(),m_RotateShape.ToString().ToLower(),JsonEscape(m_Pen),JsonEscape(m_Shape),JsonEscape(m_Bitmap));
 			}
 
 			// JSON termination
@@ -317,7 +317,8 @@ namespace Talbenor.Drawing
             // wrong JSON type fails at the lookup or the cast. All other keys are optional.
             JsonObject brush = (JsonObject)root["Brush"];
 
-            // Brush style
+            // Brush style; a missing or unknown style, or a hatch without a pattern, is solid.
+            m_Hatch = GeognoSISHatchStyleEnum.Solid;
             if (brush.ContainsKey("Style"))
             {
                 JsonString style = (JsonString)brush["Style"];
@@ -373,6 +374,9 @@ namespace Talbenor.Drawing
                 m_BackColour = Color.FromArgb(255-a,r,g,b);
             }
 
+            // GetJSON writes the extended properties together, starting with GapX.
+            m_HasExtendedProperties = brush.ContainsKey("GapX");
+
             // Gap
             if (brush.ContainsKey("GapX"))
             {
@@ -404,6 +408,30 @@ namespace Talbenor.Drawing
                 if (hatch != null)
                     m_HatchY = hatch.Value;
             }
+
+            // Angle
+            if (brush.ContainsKey("Angle"))
+            {
+                JsonNumber angle = (JsonNumber)brush["Angle"];
+                if (angle != null)
+                    m_Angle = (int)angle.Value;
+            }
+
+            // RotateSymbol
+            if (brush.ContainsKey("RotateSymbol"))
+            {
+                JsonBoolean rotate = (JsonBoolean)brush["RotateSymbol"];
+                if (rotate != null)
+                    m_RotateShape = rotate.Value;
+            }
+
+            // Pen, symbol and bitmap names
+            if (brush.ContainsKey("Pen") && brush["Pen"] != null)
+                m_Pen = ((JsonString)brush["Pen"]).Value;
+            if (brush.ContainsKey("Symbol") && brush["Symbol"] != null)
+                m_Shape = ((JsonString)brush["Symbol"]).Value;
+            if (brush.ContainsKey("Bitmap") && brush["Bitmap"] != null)
+                m_Bitmap = ((JsonString)brush["Bitmap"]).Value;
         }
         
 		private void HydrateV6(string brush)
@@ -479,6 +507,14 @@ namespace Talbenor.Drawing
 				m_Hatch = GeognoSISHatchStyleEnum.Horizontal;
 			else
 				m_Hatch = (GeognoSISHatchStyleEnum)HatchStyle;				
+		}
+
+		/// <summary>
+		/// Escapes a name for a JSON string; a null name is written empty.
+		/// </summary>
+		private static string JsonEscape(string name)
+		{
+			return name == null ? "" : name.Replace("\\", "\\\\").Replace("\"", "\\\"");
 		}
 
 		private char GetHatchStyleString()
@@ -564,11 +600,9 @@ namespace Talbenor.Drawing
 
 		public object Clone()
 		{
-			// Cloning goes through the text code, so a brush that has never been set
-			// (m_DefaultBrush true) gives an empty string and the copy is built by the
-			// empty-string branch of the constructor. Changing GetV6String therefore changes what
-			// Clone keeps.
-			object o = new GeognoSISBrush(this.ToString());
+			// The copy takes every field, including the alpha that the text code cannot hold; the
+			// fields are values or strings, so it shares no state with this brush.
+			object o = this.MemberwiseClone();
 			return o;
 		}
 

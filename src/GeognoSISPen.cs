@@ -336,7 +336,7 @@ namespace Talbenor.Drawing
 		public DashStyle PenDashStyle
 		{
 			get { return m_DashStyle; }
-			set { m_DashStyle = value; }
+			set { m_DashStyle = value; m_StyleString = value.ToString().ToUpper(); }
 		}
 
         public String StartShape
@@ -410,9 +410,9 @@ namespace Talbenor.Drawing
 		///</summary>
 		public object Clone()
 		{
-			// The copy is rebuilt from the V6 text returned by ToString, so it shares no state
-			// with this pen.
-			GeognoSISPen oNewPen = new GeognoSISPen(ToString());
+			// The copy takes every field, including what the V6 text cannot hold (alpha, a lone
+			// shape); the fields are values or strings, so it shares no state with this pen.
+			GeognoSISPen oNewPen = (GeognoSISPen)MemberwiseClone();
 			return oNewPen;
 		}
 	}

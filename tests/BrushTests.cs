@@ -99,10 +99,13 @@ namespace Talbenor.Drawing.Tests
 				Assert.Equal(brush.GapX, copy.GapX);
 				Assert.Equal(brush.GapY, copy.GapY);
 				Assert.Equal(brush.HatchX, copy.HatchX);
+				Assert.Equal(brush.GetV6String(), copy.GetV6String());
 			}
 			Assert.EndsWith("\"Pen\":\"pn\",\"Symbol\":\"sh\",\"Bitmap\":\"bm\"}}", new GeognoSISBrush(Extended).GetJSON());
 			GeognoSISBrush empty = new GeognoSISBrush("B_XO_1:2:3_4:5:6_1_2_3_0_0_0_{,,}");
 			Assert.Equal(HatchStyleEnum.DiagonalCross, new GeognoSISBrush(empty.GetJSON()).BrushHatchStyle);
+			empty.BitMap = "C:\\maps\\\"a\".bmp";
+			Assert.Equal(empty.BitMap, new GeognoSISBrush(empty.GetJSON()).BitMap);
 		}
 
 		[Fact]
@@ -147,6 +150,8 @@ namespace Talbenor.Drawing.Tests
 			copy.GapX = 99;
 			Assert.Equal(10, brush.GapX);
 			Assert.Equal("", new GeognoSISBrush("").Clone().ToString());
+			brush.Colour = Color.FromArgb(100, 1, 2, 3);
+			Assert.Equal(brush.Colour, ((GeognoSISBrush)brush.Clone()).Colour);
 		}
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using Talbenor.Drawing;
 
 namespace Talbenor.Drawing.Example
 {

@@ -1,6 +1,5 @@
 // Stand-in for the NetServ.Net.Json library, which no package registry serves. It holds only the
 // members that Talbenor.Drawing calls, and hands the parsing itself to Newtonsoft.Json.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;

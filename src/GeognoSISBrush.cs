@@ -529,7 +529,7 @@ namespace Talbenor.Drawing
 		}
 		#endregion
 
-		#region grafting
+		#region Drawing
 		/// <summary>
 		/// Maps this brush's hatch style to the System.Drawing hatch style.
 		/// </summary>

@@ -349,14 +349,14 @@ namespace Talbenor.Drawing
 
             // Colour
             JsonObject colOb = (JsonObject)brush["Colour"];
-            JsonArray colArra = (JsonArray)colOb["RGBA"];
+            JsonArray colArray = (JsonArray)colOb["RGBA"];
            
-            int r=(int)((JsonNumber)colArra[0]).Value;
-            int g=(int)((JsonNumber)colArra[1]).Value;
-            int b=(int)((JsonNumber)colArra[2]).Value;
+            int r=(int)((JsonNumber)colArray[0]).Value;
+            int g=(int)((JsonNumber)colArray[1]).Value;
+            int b=(int)((JsonNumber)colArray[2]).Value;
             // The JSON alpha is inverted when read. A value of 0 becomes alpha 255, and a value
             // above 255 or below 0 makes Color.FromArgb throw.
-            int a=(int)((JsonNumber)colArra[3]).Value;
+            int a=(int)((JsonNumber)colArray[3]).Value;
 
             // We need to reverse the alpha for BRILATIA
             m_ForeColour = Color.FromArgb(255-a,r,g,b);

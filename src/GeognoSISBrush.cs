@@ -602,8 +602,7 @@ namespace Talbenor.Drawing
 		{
 			// The copy takes every field, including the alpha that the text code cannot hold; the
 			// fields are values or strings, so it shares no state with this brush.
-			object o = this.MemberwiseClone();
-			return o;
+			return this.MemberwiseClone();
 		}
 
 		#endregion

@@ -225,8 +225,7 @@ namespace Talbenor.Drawing
         {
             // this one is the v6-16 format
             String sPen = String.Format("{0}:{1}:{2}", m_colour.R.ToString(), m_colour.G.ToString(), m_colour.B.ToString());
-            String sPenStyle = "";
-            sPenStyle = String.Format("P_{0}_{1}_{2}", m_StyleString, sPen, m_Width);
+            String sPenStyle = String.Format("P_{0}_{1}_{2}", m_StyleString, sPen, m_Width);
             if (m_RoundEndCaps)
                 sPenStyle += "R";
 
@@ -380,8 +379,7 @@ namespace Talbenor.Drawing
 			get
 			{
 				// Each call builds a new brush, which the caller owns.
-				System.Drawing.Brush oTheBrush = new SolidBrush(m_colour);
-				return oTheBrush;
+				return new SolidBrush(m_colour);
 			}
 		}
 
@@ -412,8 +410,7 @@ namespace Talbenor.Drawing
 		{
 			// The copy takes every field, including what the V6 text cannot hold (alpha, a lone
 			// shape); the fields are values or strings, so it shares no state with this pen.
-			GeognoSISPen oNewPen = (GeognoSISPen)MemberwiseClone();
-			return oNewPen;
+			return MemberwiseClone();
 		}
 	}
 }

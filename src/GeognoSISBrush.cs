@@ -323,9 +323,9 @@ namespace Talbenor.Drawing
             {
                 JsonString style = (JsonString)brush["Style"];
                 if (style == "Solid")
-                    SetHatchStyle('S');
+                    m_Hatch = GeognoSISHatchStyleEnum.Solid;
                 else if (style == "Hollow")
-                    SetHatchStyle('H');
+                    m_Hatch = GeognoSISHatchStyleEnum.Hollow;
                 else if (style == "Hatched")
                 {
                     // Get the pattern 
